@@ -11,7 +11,7 @@ while (true)
     // Waits, as a person would, while work is queued or a progress bar shows.
     do
         Show();
-    while (Device.Pump(300) || Device.Screen().Contains("(progress bar)"));
+    while (Device.Pump(300) || shown.Contains("(progress bar)"));
     Console.Write("> ");
     var line = Console.ReadLine();
     if (line == null)
