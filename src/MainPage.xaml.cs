@@ -49,6 +49,7 @@ namespace Jiong
             }
 
             _client.SendStringHttp(url);
+            _client.HttpClientDownloadStringCompleted -= HttpClientDownloadStringCompleted;
             _client.HttpClientDownloadStringCompleted += HttpClientDownloadStringCompleted;
             progressPanel.Visibility = System.Windows.Visibility.Visible;
         }
@@ -83,7 +84,7 @@ namespace Jiong
                 var timestamp = data["addtime"];
                 // addtime is seconds since 1970-01-01. For example, 86400 becomes 01-02 12:00,
                 // because "hh" is the 12-hour clock.
-                DateTime dt = DateTime.Parse("1970-01-01 00:00:00").AddSeconds(float.Parse((timestamp).ToString()));
+                DateTime dt = DateTime.Parse("1970-01-01 00:00:00").AddSeconds(double.Parse((timestamp).ToString()));
                 
                 var node = new PicNode();
                 // Every listed key must exist. A missing key makes ToString throw, and that

@@ -142,6 +142,12 @@ namespace Jiong.Tests
             Assert.Equal(new[] { "/Image/btnNew_1.png", "/Image/btnHot_2.png" }, Buttons(page));
             Settle(page);
             Assert.Equal(Newest, Rows(page));
+
+            Device.Tap("btnHot");
+            Settle(page);
+            var client = typeof(MainPage).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            var handlers = (System.Delegate)client.GetType().GetField("HttpClientDownloadStringCompleted", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            Assert.Single(handlers.GetInvocationList());
         }
 
         [Fact]
