@@ -27,7 +27,7 @@ namespace Jiong.Source.HttpClient
         public void SendStringHttp(string url)
         {
             var webRequest = WebRequest.Create(url);
-            var asyncResult = webRequest.BeginGetResponse(ResponseCallback, webRequest);
+            webRequest.BeginGetResponse(ResponseCallback, webRequest);
         }
 
         /// <summary>
@@ -41,11 +41,7 @@ namespace Jiong.Source.HttpClient
             try
             {
                 var webrequest = (HttpWebRequest)asyncResult.AsyncState;
-                var webResponse = (HttpWebResponse)webrequest.EndGetResponse(asyncResult);
-                var stream = webResponse.GetResponseStream();
-                var cookieCollection = webResponse.Cookies;
-                var headerCollection = webResponse.Headers;
-                var dataType = webResponse.ContentType;
+                var webResponse = webrequest.EndGetResponse(asyncResult);
                 using (Stream s = webResponse.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(s))
