@@ -84,7 +84,7 @@ namespace Jiong
                 var timestamp = data["addtime"];
                 // addtime is seconds since 1970-01-01. For example, 86400 becomes 01-02 12:00,
                 // because "hh" is the 12-hour clock.
-                DateTime dt = DateTime.Parse("1970-01-01 00:00:00").AddSeconds(double.Parse((timestamp).ToString()));
+                DateTime dt = DateTime.Parse("1970-01-01 00:00:00").AddSeconds(double.Parse(timestamp.ToString()));
                 
                 var node = new PicNode();
                 // Every listed key must exist. A missing key makes ToString throw, and that
@@ -115,15 +115,13 @@ namespace Jiong
             for (var i = 0; i < _list.Count(); i++)
             {
                 var node = _list[i];
-                var temp = new ItemNode();
+                var item = new ItemNode();
                 // The URL must be absolute, or the Uri constructor throws.
-                var imageUri = new Uri(node.url, UriKind.Absolute);
-                ImageSource imageSource = new BitmapImage(imageUri);
-                temp.thum = imageSource;
-                temp.desc = node.content;
-                temp.name = node.name;
+                item.thum = new BitmapImage(new Uri(node.url, UriKind.Absolute));
+                item.desc = node.content;
+                item.name = node.name;
 
-                list.Add(temp);
+                list.Add(item);
             }
 
             listBox.ItemsSource = list;
